@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PrefsCleaner : MonoBehaviour {
+    private void Awake() {
+        PlayerPrefs.DeleteKey("UserPrefs_EntryNme");
+        Destroy(this);
+    }
+}

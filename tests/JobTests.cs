@@ -117,17 +117,23 @@ public class JobTests : AppTest
     Assert.True(Player.hasQuit);
   }
 
-  [Fact]
-  public void SettingsPanelSwitchesEntryIntervalAndOrder()
+  // Alpha と Beta で始め、設定パネルで選ばれていない方を選ぶ
+  string StartWithTwoEntriesAndChooseTheOther()
   {
     Picture(Path.Combine(itsMaster, "Alpha", "a.png"), 64, 48);
     Picture(Path.Combine(itsMaster, "Beta", "b.png"), 80, 40);
     Scene.Load(320, 240);
     Do("wait 3", "key .");
     Assert.True(Active("SettingCanvas"));
-    List<string> theEntries = Options(itsSetting + "TargetDropdown");
-    string theOther = theEntries[1 - Get<Dropdown>(itsSetting + "TargetDropdown").value];
+    string theOther = Options(itsSetting + "TargetDropdown")[1 - Get<Dropdown>(itsSetting + "TargetDropdown").value];
     ChooseEntry(theOther);
+    return theOther;
+  }
+
+  [Fact]
+  public void SettingsPanelSwitchesEntryIntervalAndOrder()
+  {
+    string theOther = StartWithTwoEntriesAndChooseTheOther();
     Do("choose SettingCanvas/IntervalDropdown 1", "choose SettingCanvas/OrderDropdown 1", "click SettingCanvas/CloseButton");
     Assert.False(Active("SettingCanvas"));
     Do("wait 6");
@@ -329,20 +335,14 @@ public class JobTests : AppTest
   [Fact]
   public void SettingsAreKeptBetweenRuns()
   {
-    Picture(Path.Combine(itsMaster, "Alpha", "a.png"), 64, 48);
-    Picture(Path.Combine(itsMaster, "Beta", "b.png"), 80, 40);
-    Scene.Load(320, 240);
-    Do("wait 1", "key .");
-    List<string> theEntries = Options(itsSetting + "TargetDropdown");
-    string theOther = theEntries[1 - Get<Dropdown>(itsSetting + "TargetDropdown").value];
-    ChooseEntry(theOther);
+    string theOther = StartWithTwoEntriesAndChooseTheOther();
     Do("choose SettingCanvas/IntervalDropdown 3", "choose SettingCanvas/OrderDropdown 1", "click SettingCanvas/ExtendButton",
       "slide " + itsExtend + "ScaleMinSlider 2", "slide " + itsExtend + "ScaleMaxSlider 3", "slide " + itsExtend + "ProtrusionSlider 1",
       "choose " + itsExtend + "BackdropDropdown 1", "click SettingCanvas/CloseButton", "key c");
     PlayerPrefs.SetString("UserPrefs_EntryNme", "old");
     Scene.Load(320, 240);
     Do("wait 1", "key .", "click SettingCanvas/ExtendButton");
-    Assert.Equal(theOther, theEntries[Get<Dropdown>(itsSetting + "TargetDropdown").value]);
+    Assert.Equal(theOther, Options(itsSetting + "TargetDropdown")[Get<Dropdown>(itsSetting + "TargetDropdown").value]);
     Assert.Equal(3, Get<Dropdown>(itsSetting + "IntervalDropdown").value);
     Assert.Equal(1, Get<Dropdown>(itsSetting + "OrderDropdown").value);
     Assert.Equal("76%", TextOf(itsExtend + "ScaleMinText"));

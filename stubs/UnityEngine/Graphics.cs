@@ -109,9 +109,9 @@ namespace UnityEngine
     public static RaycastHit2D Raycast(Vector2 theOrigin, Vector2 theDirection)
     {
       var theHit = new RaycastHit2D();
-      foreach (BoxCollider2D theBox in Player.Active<BoxCollider2D>())
+      foreach (BoxCollider2D theBox in Player.Colliders())
       {
-        if (!theBox.enabled) continue;
+        if (!theBox || !theBox.enabled) continue;
         Transform theTransform = theBox.transform;
         Vector3 theCenter = theTransform.position;
         float theAngle = -theTransform.eulerAngles.z * Mathf.Deg2Rad;

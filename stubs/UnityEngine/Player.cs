@@ -17,6 +17,7 @@ namespace UnityEngine
     internal static float itsStep = 0.02f;
     internal static List<Coroutine> itsCoroutines = new List<Coroutine>();
     static GameObject[] itsRoots = new GameObject[0];
+    static List<BoxCollider2D> itsColliders; // 木が変わるまで使う
     static readonly Dictionary<(Type, string), MethodInfo> itsMethods = new Dictionary<(Type, string), MethodInfo>();
 
     public static bool hasQuit => itsQuit;
@@ -34,6 +35,7 @@ namespace UnityEngine
       Cursor.visible = true;
       PlayerPrefs.itsPrefs = null;
       itsRoots = theRoots;
+      itsColliders = null;
       itsLoaded = true;
       foreach (GameObject theRoot in theRoots)
       {
@@ -87,11 +89,14 @@ namespace UnityEngine
       foreach (Transform theChild in theObject.transform.itsChildren.ToArray()) Collect(theChild.gameObject, theList);
     }
 
-    internal static List<T> Active<T>() where T : class
+    internal static List<BoxCollider2D> Colliders()
     {
-      var theList = new List<T>();
-      foreach (GameObject theRoot in itsRoots) Collect(theRoot, theList);
-      return theList;
+      if (itsColliders == null)
+      {
+        itsColliders = new List<BoxCollider2D>();
+        foreach (GameObject theRoot in itsRoots) Collect(theRoot, itsColliders);
+      }
+      return itsColliders;
     }
 
     internal static void Step(Coroutine theCoroutine)
@@ -126,6 +131,7 @@ namespace UnityEngine
     // 木の有効・無効が変わった: Awake / OnEnable か OnDisable を呼ぶ
     internal static void Change(GameObject theObject, bool theActive)
     {
+      itsColliders = null;
       foreach (Component theComponent in theObject.itsComponents.ToArray())
       {
         if (!(theComponent is MonoBehaviour theBehaviour) || !theBehaviour) continue;

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
   public enum TextureFormat { RGBA32 = 4, DXT5 = 12 }
 
-  public enum SpriteMeshType { FullRect, Tight }
+  public enum SpriteMeshType { FullRect }
 
   public class Texture2D : Object
   {
@@ -63,11 +63,10 @@ namespace UnityEngine
   public class Sprite : Object
   {
     public Rect rect { get; private set; }
-    public Texture2D texture { get; private set; }
 
     public static Sprite Create(Texture2D theTexture, Rect theRect, Vector2 thePivot, float thePixelsPerUnit, uint theExtrude, SpriteMeshType theMeshType)
     {
-      return new Sprite { texture = theTexture, rect = theRect };
+      return new Sprite { rect = theRect };
     }
   }
 

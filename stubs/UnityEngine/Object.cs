@@ -130,11 +130,6 @@ namespace UnityEngine
       itsComponents.Add(theComponent);
       return theComponent;
     }
-
-    public T AddComponent<T>() where T : Component
-    {
-      return (T)AddComponent(typeof(T));
-    }
   }
 
   public class Component : Object

@@ -86,7 +86,7 @@ namespace UnityEngine
       {
         if (theComponent is T theFound) theList.Add(theFound);
       }
-      foreach (Transform theChild in theObject.transform.itsChildren.ToArray()) Collect(theChild.gameObject, theList);
+      foreach (Transform theChild in theObject.transform.itsChildren) Collect(theChild.gameObject, theList);
     }
 
     internal static List<BoxCollider2D> Colliders()

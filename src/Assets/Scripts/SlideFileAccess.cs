@@ -17,11 +17,11 @@ public class SlideFileAccess : MonoBehaviour {
     private readonly Vector2 itsSpritePivot = new Vector2(0.5f, 0.5f);
 
     private void Awake() {
-        var theList1 = new string[8];
-        var theList2 = new string[8];
-        int theTemp1 = 0;
-        int theTemp2 = 0;
+        var theLinkPaths = new string[8];
+        var theLinkNames = new string[8];
+        int theDirsCount = 0;
         int theFilesCount = 0;
+        int theLinksCount = 0;
 
         itsMasterPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
         itsMasterPath = Path.Combine(itsMasterPath, "貼り雑ぜ用");
@@ -42,7 +42,7 @@ public class SlideFileAccess : MonoBehaviour {
             }
             if (theDirs != null) {
                 theStatus = true;
-                theTemp1 = theDirs.Length;
+                theDirsCount = theDirs.Length;
             }
 
 
@@ -54,15 +54,15 @@ public class SlideFileAccess : MonoBehaviour {
             }
             if (theFiles != null) {
                 theStatus = true;
-                theTemp2 = theFiles.Length;
-                if (8 < theTemp2) {
-                    theList1 = new string[theTemp2];
-                    theList2 = new string[theTemp2];
+                theFilesCount = theFiles.Length;
+                if (8 < theFilesCount) {
+                    theLinkPaths = new string[theFilesCount];
+                    theLinkNames = new string[theFilesCount];
                 }
-                if (0 < theTemp2) {
-                    theFilesCount = 0;
+                if (0 < theFilesCount) {
+                    theLinksCount = 0;
                     int j;
-                    for (j = 0; j < theTemp2; j++) {
+                    for (j = 0; j < theFilesCount; j++) {
                         if (Path.GetExtension(theFiles[j]) == ".txt") {
                             try {
                                 if (new FileInfo(theFiles[j]).Length < 4096) {
@@ -70,9 +70,9 @@ public class SlideFileAccess : MonoBehaviour {
                                     int theLen = theInput.Length;
                                     if ((2 <= theLen) && (theInput[0] == "ExternalLink")
                                         && Directory.Exists(theInput[1])) {
-                                        theList1[theFilesCount] = theInput[1];
-                                        theList2[theFilesCount] = (3 <= theLen) ? theInput[2] : "";
-                                        theFilesCount++;
+                                        theLinkPaths[theLinksCount] = theInput[1];
+                                        theLinkNames[theLinksCount] = (3 <= theLen) ? theInput[2] : "";
+                                        theLinksCount++;
                                     }
                                 }
                             }
@@ -86,26 +86,26 @@ public class SlideFileAccess : MonoBehaviour {
                 }
             }
             if (theStatus) {
-                itsEntryCount = theTemp1 + theFilesCount;
+                itsEntryCount = theDirsCount + theLinksCount;
                 if (0 < itsEntryCount) {
                     itsMasterDirectoryStatus = 2;
                     itsEntryPath = new string[itsEntryCount];
                     itsEntryName = new string[itsEntryCount];
-                    if (0 < theTemp1) {
+                    if (0 < theDirsCount) {
                         //「進入禁止マーク」は、つけない
                         int j;
-                        for (j = 0; j < theTemp1; j++) {
+                        for (j = 0; j < theDirsCount; j++) {
                             itsEntryPath[j] = theDirs[j];
                             itsEntryName[j] = Path.GetFileNameWithoutExtension(itsEntryPath[j]).Normalize();
                         }
                     }
-                    if (0 < theFilesCount) {
+                    if (0 < theLinksCount) {
                         int j; int k;
-                        for (j = 0; j < theFilesCount; j++) {
-                            k = j + theTemp1;
-                            itsEntryPath[k] = theList1[j];
-                            if (0 < theList2[j].Length) {
-                                itsEntryName[k] = "> " + theList2[j];
+                        for (j = 0; j < theLinksCount; j++) {
+                            k = j + theDirsCount;
+                            itsEntryPath[k] = theLinkPaths[j];
+                            if (0 < theLinkNames[j].Length) {
+                                itsEntryName[k] = "> " + theLinkNames[j];
                             }
                             else {
                                 itsEntryName[k] = "> " + Path.GetFileNameWithoutExtension(itsEntryPath[k]).Normalize();
@@ -271,8 +271,7 @@ public class SlideFileAccess : MonoBehaviour {
                 theBytes = null;
             }
             if (theBytes != null) {
-                Texture2D theTexture = null;
-                theTexture = new Texture2D(4, 4, TextureFormat.DXT5, false);
+                Texture2D theTexture = new Texture2D(4, 4, TextureFormat.DXT5, false);
                 theTexture.LoadImage(theBytes);
                 if (theTexture != null) {
                     if ((32 <= theTexture.width) && (32 <= theTexture.height)) {
@@ -300,8 +299,8 @@ public class SlideFileAccess : MonoBehaviour {
         if (0 < itsMasterDirectoryStatus) {
             //リンクの重複を確認
             if (itsMasterDirectoryStatus == 2) {
-                foreach (string theMemo in itsEntryPath) {
-                    if (thePath == theMemo) {
+                foreach (string theEntryPath in itsEntryPath) {
+                    if (thePath == theEntryPath) {
                         theStatus = 1;
                     }
                 }
@@ -311,26 +310,26 @@ public class SlideFileAccess : MonoBehaviour {
                 //リンクファイル名を作成
                 string theFile = Path.Combine(
                     itsMasterPath, Path.GetFileNameWithoutExtension(thePath));
-                string thePath2 = "";
+                string theLinkFile = "";
                 int j = 1;
-                while (thePath2 == "") {
+                while (theLinkFile == "") {
                     if (1 < j) {
-                        thePath2 = theFile + j.ToString() + ".txt";
+                        theLinkFile = theFile + j.ToString() + ".txt";
                     }
                     else {
-                        thePath2 = theFile + ".txt";
+                        theLinkFile = theFile + ".txt";
                     }
-                    if (File.Exists(thePath2)) {
-                        thePath2 = "";
+                    if (File.Exists(theLinkFile)) {
+                        theLinkFile = "";
                     }
                     j++;
                 }
 
                 //リンクファイルを作成
-                if (!File.Exists(thePath2)) {
+                if (!File.Exists(theLinkFile)) {
                     string[] theOutput = { "ExternalLink", thePath };
                     try {
-                        File.WriteAllLines(thePath2, theOutput);
+                        File.WriteAllLines(theLinkFile, theOutput);
                         theStatus = 2;
                     }
                     catch (Exception) {

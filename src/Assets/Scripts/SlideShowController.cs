@@ -14,7 +14,7 @@ public class SlideShowController : MonoBehaviour
 
   // スライドオブジェクト
   [SerializeField] GameObject itsSlideObject;
-  SlideObjectController[] itsSlideArrey = new SlideObjectController[100];
+  SlideObjectController[] itsSlideArray = new SlideObjectController[100];
 
   // スライド用スプライト
   [SerializeField] Sprite itsTitleSprite;
@@ -146,7 +146,7 @@ public class SlideShowController : MonoBehaviour
 
     // ここからお片付け
     yield return new WaitForSeconds(0.1f);
-    foreach (SlideObjectController obj in itsSlideArrey) obj?.ClearSlide();
+    foreach (SlideObjectController obj in itsSlideArray) obj?.ClearSlide();
     if (0 < itsUiMode)
     {
       itsSettingCanvas.SetActive(false);
@@ -180,7 +180,7 @@ public class SlideShowController : MonoBehaviour
     yield return null;
 
     // 判定を開始する
-    foreach (SlideObjectController obj in itsSlideArrey)
+    foreach (SlideObjectController obj in itsSlideArray)
       obj?.PresenceTest();
 
     RaycastHit2D hit;
@@ -340,7 +340,7 @@ public class SlideShowController : MonoBehaviour
     string theConfigKey = itsSlideFile.RefConfigKey();
 
     itsFileIndex = itsFileCount - 1;
-    MakeRabdomTable();
+    MakeRandomTable();
 
     if (theConfigKey.Length == 2)
     {
@@ -403,8 +403,8 @@ public class SlideShowController : MonoBehaviour
   {
     GameObject theObject = Instantiate(itsSlideObject, itsTransform);
     theObject.name = "SlideObject_00";
-    itsSlideArrey[0] = theObject.GetComponent<SlideObjectController>();
-    itsSlideArrey[0].ShowSlide(itsTitleSprite, 0, true);
+    itsSlideArray[0] = theObject.GetComponent<SlideObjectController>();
+    itsSlideArray[0].ShowSlide(itsTitleSprite, 0, true);
     itsNextSlideIndex = 1;
     StartCoroutine(CloseTitle());
   }
@@ -412,7 +412,7 @@ public class SlideShowController : MonoBehaviour
   IEnumerator CloseTitle()
   {
     yield return new WaitForSeconds(10);
-    itsSlideArrey[0].FadeSlide();
+    itsSlideArray[0].FadeSlide();
   }
 
   void ShowNext()
@@ -423,14 +423,14 @@ public class SlideShowController : MonoBehaviour
     int theShowIndex = itsNextSlideIndex;
 
     // 既存のスライドを一段進める
-    foreach (SlideObjectController obj in itsSlideArrey) obj?.StepSlide();
+    foreach (SlideObjectController obj in itsSlideArray) obj?.StepSlide();
 
     // 表示先のスライドオブジェクトがまだなければ作る
-    if (itsSlideArrey[theShowIndex] == null)
+    if (itsSlideArray[theShowIndex] == null)
     {
       GameObject theObject = Instantiate(itsSlideObject, itsTransform);
       theObject.name = "SlideObject_" + theShowIndex.ToString("D2");
-      itsSlideArrey[theShowIndex] = theObject.GetComponent<SlideObjectController>();
+      itsSlideArray[theShowIndex] = theObject.GetComponent<SlideObjectController>();
     }
 
     NextRandomTable(itsFileIndex);
@@ -441,7 +441,7 @@ public class SlideShowController : MonoBehaviour
     else
       theSprite = itsAbsentSprite;
 
-    itsSlideArrey[theShowIndex].ShowSlide(theSprite, 20, false);
+    itsSlideArray[theShowIndex].ShowSlide(theSprite, 20, false);
 
     itsNextSlideIndex = (itsNextSlideIndex < 99) ? itsNextSlideIndex + 1 : 0;
   }
@@ -454,7 +454,7 @@ public class SlideShowController : MonoBehaviour
       itsFileIndex = 0;
   }
 
-  void MakeRabdomTable()
+  void MakeRandomTable()
   {
     if (0 < itsFileCount)
     {
@@ -525,7 +525,7 @@ public class SlideShowController : MonoBehaviour
   void ClearSlide()
   {
     // ここからお片付け
-    foreach (SlideObjectController obj in itsSlideArrey) obj?.ClearSlide();
+    foreach (SlideObjectController obj in itsSlideArray) obj?.ClearSlide();
 
     if (itsRushMode) itsStartupCount = 6; // まぁ既定値やね
     itsPresenceTestingCount = 0;

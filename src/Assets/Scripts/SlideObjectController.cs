@@ -91,9 +91,9 @@ public class SlideObjectController : MonoBehaviour {
             if (0 < theAngleLimit) {
                 theAngle = Random.Range(-theAngleLimit, theAngleLimit) * Mathf.Deg2Rad;
                 float theDiagonal = Mathf.Sqrt((theWidth * theWidth) + (theHeight * theHeight));
-                float theAtana = Mathf.Atan2(theHeight, theWidth);
-                theRectWidth = theDiagonal * Mathf.Cos(theAtana - Mathf.Abs(theAngle));
-                theRectHeight = theDiagonal * Mathf.Sin(theAtana + Mathf.Abs(theAngle));
+                float theDiagonalAngle = Mathf.Atan2(theHeight, theWidth);
+                theRectWidth = theDiagonal * Mathf.Cos(theDiagonalAngle - Mathf.Abs(theAngle));
+                theRectHeight = theDiagonal * Mathf.Sin(theDiagonalAngle + Mathf.Abs(theAngle));
             }
             else {
                 theAngle = 0f;
@@ -149,8 +149,8 @@ public class SlideObjectController : MonoBehaviour {
         Vector3 theCenter = Vector3.zero;
         int[] theTableCount = new int[6];
 
-        float theSectionInterval = theLimitX * 2f / itsScreenMapSize;
-        float theProtrusionInterval = theLimitY * 2f / itsScreenMapSize;
+        float theIntervalX = theLimitX * 2f / itsScreenMapSize;
+        float theIntervalY = theLimitY * 2f / itsScreenMapSize;
         float theDistanceX; float theDistanceY;
         float thePointX; float thePointY;
         float theDistance;
@@ -158,10 +158,10 @@ public class SlideObjectController : MonoBehaviour {
 
         //空間は必ず均等になるようにしてあれば、ベクトル確認と次元確認は不要
         for (int theProcessingY = 0; theProcessingY < itsScreenMapSize; ++theProcessingY) {
-            thePointY = theProtrusionInterval * (-(itsScreenMapSize / 2) + 0.5f + theProcessingY);
+            thePointY = theIntervalY * (-(itsScreenMapSize / 2) + 0.5f + theProcessingY);
             for (int theProcessingX = 0; theProcessingX < itsScreenMapSize; ++theProcessingX) {
                 int theTableIndex = theProcessingY * itsScreenMapSize + theProcessingX;
-                thePointX = theSectionInterval * (-(itsScreenMapSize / 2) + 0.5f + theProcessingX);
+                thePointX = theIntervalX * (-(itsScreenMapSize / 2) + 0.5f + theProcessingX);
 
                 for (int j = 0; j < 6; j++) {
                     if (j == 5) {
@@ -204,58 +204,58 @@ public class SlideObjectController : MonoBehaviour {
                 int theDepth = theTableCount[theTargetIndex];
                 int[] theTargetTable = new int[theDepth];
                 int theTableIndex;
-                int theMin = 0; int theMax = 0;
+                int theBestRank = 0; int theTargetCount = 0;
                 for (int i = 0; i < theDepth; i++) {
                     theTableIndex = itsScreenMapTable[theTargetIndex][i];
-                    thePointX = theSectionInterval * (-(itsScreenMapSize / 2) + 0.5f + (theTableIndex % itsScreenMapSize));
-                    thePointY = theProtrusionInterval * (-(itsScreenMapSize / 2) + 0.5f + (theTableIndex / itsScreenMapSize));
+                    thePointX = theIntervalX * (-(itsScreenMapSize / 2) + 0.5f + (theTableIndex % itsScreenMapSize));
+                    thePointY = theIntervalY * (-(itsScreenMapSize / 2) + 0.5f + (theTableIndex / itsScreenMapSize));
                     for (int j = 0; j < 9; j++) {
                         if (j == 8) {
-                            if (theMin < 8) {
-                                theMin = 8;
-                                theMax = 0;
+                            if (theBestRank < 8) {
+                                theBestRank = 8;
+                                theTargetCount = 0;
                             }
-                            theTargetTable[theMax] = theTableIndex;
-                            theMax++;
+                            theTargetTable[theTargetCount] = theTableIndex;
+                            theTargetCount++;
                         }
                         else {
                             theDistanceX = itsPreviousPoint[j].x - thePointX;
                             theDistanceY = itsPreviousPoint[j].y - thePointY;
                             theDistance = Mathf.Sqrt(Mathf.Pow(theDistanceX, 2f) + Mathf.Pow(theDistanceY, 2f));
                             if (theDistance < itsPreviousPoint[j].z * (0.45f - (j * 0.035f))) {
-                                if (theMin > j) {
+                                if (theBestRank > j) {
                                     break;
                                 }
-                                if (theMin < j) {
-                                    theMin = j;
-                                    theMax = 0;
+                                if (theBestRank < j) {
+                                    theBestRank = j;
+                                    theTargetCount = 0;
                                 }
-                                theTargetTable[theMax] = theTableIndex;
-                                theMax++;
+                                theTargetTable[theTargetCount] = theTableIndex;
+                                theTargetCount++;
                                 break;
                             }
                         }
                     }
                 }
 
-                if (0 < theMax) {
-                    theTarget = theTargetTable[Random.Range(0, theMax)];
+                if (0 < theTargetCount) {
+                    theTarget = theTargetTable[Random.Range(0, theTargetCount)];
                 }
             }
         }
 
         if (0 <= theTarget) {
-            thePointX = theSectionInterval * (-(itsScreenMapSize / 2) + 0.5f + (theTarget % itsScreenMapSize));
-            thePointY = theProtrusionInterval * (-(itsScreenMapSize / 2) + 0.5f + (theTarget / itsScreenMapSize));
+            thePointX = theIntervalX * (-(itsScreenMapSize / 2) + 0.5f + (theTarget % itsScreenMapSize));
+            thePointY = theIntervalY * (-(itsScreenMapSize / 2) + 0.5f + (theTarget / itsScreenMapSize));
         }
         else {
             thePointX = 0f;
             thePointY = 0f;
         }
         theCenter.x = 0.01f * (thePointX
-            + (theSectionInterval * (Random.value - 0.5f)));
+            + (theIntervalX * (Random.value - 0.5f)));
         theCenter.y = 0.01f * (thePointY
-            + (theProtrusionInterval * (Random.value - 0.5f)));
+            + (theIntervalY * (Random.value - 0.5f)));
         itsPreviousPoint[7] = itsPreviousPoint[6];
         itsPreviousPoint[6] = itsPreviousPoint[5];
         itsPreviousPoint[5] = itsPreviousPoint[4];

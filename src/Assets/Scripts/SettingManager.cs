@@ -20,13 +20,13 @@ public class SettingManager : MonoBehaviour {
     private bool itsReadyFlag;
     private bool itsLostFlag;
     private void Awake() {
-        itsFileSelector.SetDelegate(SelectorOpend);
-        itsExtendSetting.SetDelegate(ExtendOpend);
+        itsFileSelector.SetDelegate(SelectorOpened);
+        itsExtendSetting.SetDelegate(ExtendOpened);
     }
     void OnEnable() {
         if (!itsReadyFlag) {
             List<String> theTargetList = new List<string>();
-            List<String> itsIntervals = new List<string>();
+            List<String> theIntervalList = new List<string>();
             itsTargetDropdown.ClearOptions();
             String[] theNames = itsMasterController.RefEntryName();
             if (theNames == null) {
@@ -49,11 +49,11 @@ public class SettingManager : MonoBehaviour {
                 itsTargetDropdown.SetValueWithoutNotify(itsLostFlag ? theEntryCount : theIndex);
             }
             itsIntervalDropdown.ClearOptions();
-            int[] theIntervas = itsMasterController.RefIntervalTable();
-            foreach (int theInterval in theIntervas) {
-                itsIntervals.Add(theInterval + "秒");
+            int[] theIntervals = itsMasterController.RefIntervalTable();
+            foreach (int theInterval in theIntervals) {
+                theIntervalList.Add(theInterval + "秒");
             }
-            itsIntervalDropdown.AddOptions(itsIntervals);
+            itsIntervalDropdown.AddOptions(theIntervalList);
             itsIntervalDropdown.SetValueWithoutNotify(itsMasterController.RefIntervalIndex());
             itsOrderDropdown.SetValueWithoutNotify(itsMasterController.RefRandomMode() ? 0 : 1);
             itsReadyFlag = true;
@@ -84,11 +84,11 @@ public class SettingManager : MonoBehaviour {
         itsMasterController.UiClosed();
     }
 
-    private void SelectorOpend() {
+    private void SelectorOpened() {
         itsExtendSetting.CloseExtend();
     }
 
-    private void ExtendOpend() {
+    private void ExtendOpened() {
         itsFileSelector.CloseSelector();
     }
 }

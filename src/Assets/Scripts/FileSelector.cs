@@ -32,7 +32,7 @@ public class FileSelector : MonoBehaviour {
         itsRootPath = theInfo.Root.FullName;
         itsSubDirectoryPath = new List<String>();
         itsSelectorLines = new List<SelectorLineManager>();
-        SelectorLineManager.SetupClass(LineSelected, LineOpend);
+        SelectorLineManager.SetupClass(LineSelected, LineOpened);
     }
     void OnDisable() {
         CloseSelector();
@@ -57,12 +57,11 @@ public class FileSelector : MonoBehaviour {
         string[] theDirectories;
         int theCount = 0;
         int theSubCount = 0;
-        int theSkipCount = 0;
         foreach (SelectorLineManager theLine in itsSelectorLines) {
             theLine.ResetLine();
         }
-        RectTransform theSize = itsScrollContent.GetComponent<RectTransform>();
-        theSize.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 240f);
+        RectTransform theContentRect = itsScrollContent.GetComponent<RectTransform>();
+        theContentRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 240f);
         itsCurrentDirText.text = itsCurrentPath;
         itsParentButton.interactable = Path.GetDirectoryName(itsCurrentPath) != null;
         try {
@@ -77,7 +76,7 @@ public class FileSelector : MonoBehaviour {
             }
         }
         if (theDirectories != null) {
-            String[] theSubDirectorys = new String[theCount];
+            String[] theSubDirectoryPaths = new String[theCount];
             bool[] theSubDirectoryFlags = new bool[theCount];
             for (int i = 0; i < theCount; i++) {
                 DirectoryInfo theInfo;
@@ -85,7 +84,7 @@ public class FileSelector : MonoBehaviour {
                     theInfo = new DirectoryInfo(theDirectories[i]);
                     FileAttributes theAttribute = theInfo.Attributes;
                     if ((theAttribute & FileAttributes.System) == 0 && (theAttribute & FileAttributes.Hidden) == 0) {
-                        theSubDirectorys[theSubCount] = theDirectories[i].Normalize();
+                        theSubDirectoryPaths[theSubCount] = theDirectories[i].Normalize();
                         String[] theSubDirectories;
                         try {
                             theSubDirectories = Directory.GetDirectories(theDirectories[i]);
@@ -101,16 +100,15 @@ public class FileSelector : MonoBehaviour {
                     }
                     continue;
                 } catch (Exception) {
-                    theSkipCount++;
                     continue;
                 }
             }
             if (0 < theSubCount) {
                 for (int i = 0; i < theSubCount; i++) {
                     if (itsSubDirectoryPath.Count <= i) {
-                        itsSubDirectoryPath.Add(theSubDirectorys[i]);
+                        itsSubDirectoryPath.Add(theSubDirectoryPaths[i]);
                     } else {
-                        itsSubDirectoryPath[i] = theSubDirectorys[i];
+                        itsSubDirectoryPath[i] = theSubDirectoryPaths[i];
                     }
                     if (itsSelectorLines.Count <= i) {
                         GameObject theNewLine = GameObject.Instantiate(itsScrollTemplate, itsScrollContent.transform);
@@ -119,9 +117,9 @@ public class FileSelector : MonoBehaviour {
                         theNewLine.GetComponent<SelectorLineManager>().Setup(i);
                         itsSelectorLines.Add(theNewLine.GetComponent<SelectorLineManager>());
                     }
-                    itsSelectorLines[i].SetLine(Path.GetFileName(theSubDirectorys[i]).Normalize(), theSubDirectoryFlags[i]);
+                    itsSelectorLines[i].SetLine(Path.GetFileName(theSubDirectoryPaths[i]).Normalize(), theSubDirectoryFlags[i]);
                 }
-                theSize.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, theSubCount * 30f);
+                theContentRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, theSubCount * 30f);
             }
         }
     }
@@ -145,7 +143,7 @@ public class FileSelector : MonoBehaviour {
                 break;
         }
     }
-    void LineOpend(int theIndex) {
+    void LineOpened(int theIndex) {
         itsCurrentPath = itsSubDirectoryPath[theIndex];
         ShowDirectory();
     }

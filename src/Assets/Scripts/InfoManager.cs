@@ -13,15 +13,15 @@ public class InfoManager : MonoBehaviour {
     private int itsFileCounter;
     private Transform itsPanelTransform;
     private Vector3 itsPosition;
-    private float itsPosY1;
-    private float itsPosY2;
+    private float itsPanelPosY;
+    private float itsMessagePosY;
     private bool itsActiveFlag;
     private bool itsMessageFlag = true;
     void Start() {
         itsPanelTransform = itsPanel.transform;
         itsPosition = itsPanelTransform.localPosition;
-        itsPosY1 = itsPosition.y;
-        itsPosY2 = itsMessage.transform.localPosition.y;
+        itsPanelPosY = itsPosition.y;
+        itsMessagePosY = itsMessage.transform.localPosition.y;
     }
     void Update() {
         if (Input.GetKeyDown("i")) {
@@ -36,12 +36,12 @@ public class InfoManager : MonoBehaviour {
         if (itsActiveFlag) {
             if (itsMessage.activeInHierarchy) {
                 if (!itsMessageFlag) {
-                    itsPosition.y = itsPosY1;
+                    itsPosition.y = itsPanelPosY;
                     itsPanelTransform.localPosition = itsPosition;
                     itsMessageFlag = true;
                 }
             } else if (itsMessageFlag) {
-                itsPosition.y = itsPosY2;
+                itsPosition.y = itsMessagePosY;
                 itsPanelTransform.localPosition = itsPosition;
                 itsMessageFlag = false;
             }
